@@ -20,8 +20,9 @@ class Ingest(BaseHTTPRequestHandler):
             return self.reply(404, "not found: " + url.path)
         query = {key: values[0] for key, values in parse_qs(url.query).items()}
         stored = os.path.join(query["radio"], query["type"], query["name"])
-        os.makedirs(os.path.join(STORE, os.path.dirname(stored)), exist_ok=True)
-        with open(os.path.join(STORE, stored), "wb") as f:
+        target = os.path.join(STORE, stored)
+        os.makedirs(os.path.dirname(target), exist_ok=True)
+        with open(target, "wb") as f:
             f.write(body)
         self.reply(200, "%s stored %s (%d bytes)" % (url.path, stored, len(body)))
 
