@@ -64,4 +64,5 @@ class Telnetra(unittest.TestCase):
                          "paramètres. (IP, ID Radio, Type, Nom du fichier, environnement)", BANNER])
         banner, error, end = run("127.0.0.1", "R1", "LIVE", "b.mp3", "PROD")
         self.assertEqual((banner, end), (BANNER, BANNER))
-        self.assertRegex(error, "^ERROR : .*" + FOLDER.replace("\\", "\\\\") + "b.mp3")
+        self.assertTrue(error.startswith("ERROR : "), error)
+        self.assertIn(FOLDER + "b.mp3", error)
