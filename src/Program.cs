@@ -38,9 +38,9 @@ namespace TELNETRA
                 // PROD and PRODDEBUG post to port 8003 on the given IP. Any other environment, DEV
                 // included, uses the central endpoint and ignores the IP.
                 if (env == "PROD" || env == "PRODDEBUG")
-                    url = "http://" + ip + ":8003/local-ingest/live.jsp?radio=" + id + "&type=" + type + "&name=" + name;
+                    url = "http://" + ip + ":8003/local-ingest/live.jsp?radio=" + id + "&type=" + type + "&name=" + Uri.EscapeDataString(name);
                 else
-                    url = "http://wr-ingest.ingest-service.example/wr-ingest/franchised.jsp?radio=" + id + "&type=" + type + "&name=" + name;
+                    url = "http://wr-ingest.ingest-service.example/wr-ingest/franchised.jsp?radio=" + id + "&type=" + type + "&name=" + Uri.EscapeDataString(name);
 
 
                 if (env == "DEV" || env == "PRODDEBUG") Console.WriteLine("3) Envoie vers " + url);
@@ -79,11 +79,11 @@ namespace TELNETRA
             os.Write(bytes, 0, bytes.Length);
             os.Close();
 
-            WebResponse resp = req.GetResponse();
+            using WebResponse resp = req.GetResponse();
 
             if (resp == null) return null;
 
-            StreamReader sr = new StreamReader(resp.GetResponseStream());
+            using StreamReader sr = new StreamReader(resp.GetResponseStream());
             return sr.ReadToEnd().Trim();
         }
     }
